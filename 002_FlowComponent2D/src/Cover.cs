@@ -56,9 +56,9 @@ namespace FlowComponent2D
             imageSource = LoadImageSource(info);
             ThisImage = new Image();
             ThisImage.Source = imageSource;
-            // The cover starts off to the side, 100 px further out per step from currentPos. With
-            // coverPos 3 and currentPos 1 the offset is 800, so the image starts at left margin
-            // 800 and slides to 200 over 0.3 s.
+            // The cover starts off to the side, 100 px further out per step from currentPos, and
+            // slides to the place Animate gives it. With coverPos 3 and currentPos 1 the offset
+            // is 800, so the image starts at left margin 800 and slides to 240 over 0.3 s.
             int placementOffset = 600 + (coverPos - currentPos) * 100;
             if (coverPos < currentPos)
                 placementOffset = 600 + (currentPos - coverPos) * 100;
@@ -67,9 +67,7 @@ namespace FlowComponent2D
             else
                 ThisImage.Margin = new Thickness(placementOffset, 0, 0, 0);
             ThisImage.Width = 100;
-            // Uses the same row offset as Animate.
-            ThicknessAnimation moveAnimation = new ThicknessAnimation(new Thickness(placementOffset - 600, pos % 2 * 100, -placementOffset + 600, 0), new Duration(TimeSpan.FromSeconds(.3)));
-            ThisImage.BeginAnimation(FrameworkElement.MarginProperty, moveAnimation);
+            Animate(currentPos, true);
             ThisImage.MouseDown += new MouseButtonEventHandler(ThisImage_MouseDown);
             ThisImage.MouseUp += new MouseButtonEventHandler(ThisImage_MouseUp);
         }
@@ -106,13 +104,13 @@ namespace FlowComponent2D
             double vOffset = pos % 2 * 100;
             if(pos == index)
                 vOffset = 0;
-            ThicknessAnimation moveAnimation = new ThicknessAnimation(new Thickness(placementOffset - 600, vOffset, -placementOffset + 600, 0), new Duration(TimeSpan.FromSeconds(.3)));
+            ThicknessAnimation moveAnimation = new ThicknessAnimation(new Thickness(placementOffset - 600, vOffset, -placementOffset + 600, 0), new Duration(TimeSpan.FromSeconds(animate ? .3 : 0)));
             ThisImage.BeginAnimation(FrameworkElement.MarginProperty, moveAnimation);
             double Size = 100;
             // The selected cover is drawn at twice the normal 100 px width.
             if (pos == index)
                 Size *= 2;
-            DoubleAnimation sizeAnimation = new DoubleAnimation( Size,new Duration(TimeSpan.FromSeconds(.3)));
+            DoubleAnimation sizeAnimation = new DoubleAnimation( Size,new Duration(TimeSpan.FromSeconds(animate ? .3 : 0)));
             ThisImage.BeginAnimation(FrameworkElement.WidthProperty, sizeAnimation);
         }
 

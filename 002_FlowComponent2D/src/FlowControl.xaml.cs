@@ -44,9 +44,9 @@ namespace FlowComponent2D
         private readonly Dictionary<int, Cover> coverList = new Dictionary<int, Cover>();
 
         /// <summary>
-        /// Currently displayed index
+        /// Currently displayed index, -1 while none is
         /// </summary>
-        private int index;
+        private int index = -1;
 
         /// <summary>
         /// Lowest realized index
@@ -129,16 +129,12 @@ namespace FlowComponent2D
             int min = Math.Max(newIndex - HalfRealizedCount, 0);
             int max = Math.Min(newIndex + HalfRealizedCount, imageList.Count - 1);
 
-            // A window that does not overlap the old one is rebuilt from scratch and raises
-            // SelectedIndexChanged here as well. Otherwise only one end is trimmed, since a move
-            // shifts the window in one direction.
+            // A window that does not overlap the old one is rebuilt from scratch. Otherwise only
+            // one end is trimmed, since a move shifts the window in one direction.
             if (lastRealized < min || firstRealized > max)
             {
                 BaseGrid.Children.Clear();
                 coverList.Clear();
-
-                if (SelectedIndexChanged != null)
-                    SelectedIndexChanged(this, new EventArgs());
             }
             else
             {
@@ -201,6 +197,8 @@ namespace FlowComponent2D
             AnimClock.Interval = TimeSpan.FromMilliseconds(50);
             AnimClock.Tick += AnimClock_Tick;
             AnimClock.Start();
+            Loaded += (sender, e) => AnimClock.Start();
+            Unloaded += (sender, e) => AnimClock.Stop();
 		}
 
         void ElementFlow_MouseMove(object sender, MouseEventArgs e)
@@ -235,7 +233,7 @@ namespace FlowComponent2D
         }
         void ElementFlow_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            base.OnMouseDown(e);
+            base.OnMouseUp(e);
             ScrollVelocity = Math.Min(Math.Max(dragDistanceFactor * draggedDistance, -maxVelocity), maxVelocity);
             draggedDistance = 0;
             DoAutomaticMotion();

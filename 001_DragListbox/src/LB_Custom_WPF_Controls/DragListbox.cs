@@ -158,7 +158,7 @@ namespace LB_Custom_WPF_Controls
 
         protected override void OnMouseUp(MouseButtonEventArgs e)
         {
-            base.OnMouseDown(e);
+            base.OnMouseUp(e);
             ScrollVelocity = Math.Min(Math.Max(dragDistanceFactor * draggedDistance, -maxVelocity), maxVelocity);
             draggedDistance = 0; 
 
