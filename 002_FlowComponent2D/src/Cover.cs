@@ -42,12 +42,6 @@ namespace FlowComponent2D
 
             return thumbCache.GetThumbnail(info.Host, info.Path);
         }
-        ~Cover()
-        {
-            bool termination = true;
-            if(termination == true)
-                termination = false;
-        }
         public Cover(ImageInfo info,int coverPos, int currentPos, FlowControl ThisParent)
         {
             Parent = ThisParent;
