@@ -291,9 +291,9 @@ namespace FlowComponent2D
         private void ScrollItems(double Y)
         {
             const double Step = 100;
-            double Cover = Math.Round(Y / Step);
-            partialScroll += Cover * Step - Y;
-            Y = Cover;
+            double steps = Math.Round(Y / Step);
+            partialScroll += steps * Step - Y;
+            Y = steps;
             if (partialScroll > Step)
             {
                 Y -= 1;
